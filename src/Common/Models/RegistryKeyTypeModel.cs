@@ -1,0 +1,9 @@
+namespace IISCrypto.Common.Models
+{
+    public enum RegistryKeyTypeModel
+    {
+        LocalMachine,
+        CurrentUser,
+        ClassesRoot,
+    }
+}
