@@ -16,7 +16,7 @@ namespace Welrizo.Common
             public static string Product
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
-                get { return Attribute<AssemblyProductAttribute>(Assembly.GetCallingAssembly())?.Product; }
+                get { return FindAttribute<AssemblyProductAttribute>(Assembly.GetCallingAssembly())?.Product; }
             }
 
             public static Version Version
@@ -28,19 +28,19 @@ namespace Welrizo.Common
             public static string InformationalVersion
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
-                get { return Attribute<AssemblyInformationalVersionAttribute>(Assembly.GetCallingAssembly())?.InformationalVersion; }
+                get { return FindAttribute<AssemblyInformationalVersionAttribute>(Assembly.GetCallingAssembly())?.InformationalVersion; }
             }
 
             public static string Company
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
-                get { return Attribute<AssemblyCompanyAttribute>(Assembly.GetCallingAssembly())?.Company; }
+                get { return FindAttribute<AssemblyCompanyAttribute>(Assembly.GetCallingAssembly())?.Company; }
             }
 
             public static string Copyright
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
-                get { return Attribute<AssemblyCopyrightAttribute>(Assembly.GetCallingAssembly())?.Copyright; }
+                get { return FindAttribute<AssemblyCopyrightAttribute>(Assembly.GetCallingAssembly())?.Copyright; }
             }
 
             public static string Location
@@ -54,7 +54,7 @@ namespace Welrizo.Common
                 return Assembly.GetEntryAssembly() ?? caller;
             }
 
-            private static T Attribute<T>(Assembly caller) where T : Attribute
+            private static T FindAttribute<T>(Assembly caller) where T : Attribute
             {
                 return Target(caller).GetCustomAttribute<T>();
             }
