@@ -264,7 +264,7 @@ namespace IISCrypto.Common
             currentTemplate = new TemplateModel();
 
             LoadTemplateItemsFromRegistry(configuration.SchannelRegistry.ClientProtocolsEnabled.ToArray(), currentTemplate.Schannel.ClientProtocolsEnabled);
-            LoadTemplateItemsFromRegistry(configuration.SchannelRegistry.ClientProtocolsDisabledByDeafault, currentTemplate.Schannel.ClientProtocolsDisabledByDefault);
+            LoadTemplateItemsFromRegistry(configuration.SchannelRegistry.ClientProtocolsDisabledByDefault, currentTemplate.Schannel.ClientProtocolsDisabledByDefault);
             LoadTemplateItemsFromRegistry(configuration.SchannelRegistry.ServerProtocolsEnabled.ToArray(), currentTemplate.Schannel.ServerProtocolsEnabled);
             LoadTemplateItemsFromRegistry(configuration.SchannelRegistry.ServerProtocolsDisabledByDefault, currentTemplate.Schannel.ServerProtocolsDisabledByDefault);
             LoadTemplateItemsFromRegistry(configuration.SchannelRegistry.Ciphers, currentTemplate.Schannel.Ciphers);
@@ -288,7 +288,7 @@ namespace IISCrypto.Common
         public void SaveCurrentTemplateToOS()
         {
             SaveTemplateItemsToRegistry(currentTemplate.Schannel.ClientProtocolsEnabled, configuration.SchannelRegistry.ClientProtocolsEnabled.ToArray());
-            SaveTemplateItemsToRegistry(currentTemplate.Schannel.ClientProtocolsDisabledByDefault, configuration.SchannelRegistry.ClientProtocolsDisabledByDeafault);
+            SaveTemplateItemsToRegistry(currentTemplate.Schannel.ClientProtocolsDisabledByDefault, configuration.SchannelRegistry.ClientProtocolsDisabledByDefault);
             SaveTemplateItemsToRegistry(currentTemplate.Schannel.ServerProtocolsEnabled, configuration.SchannelRegistry.ServerProtocolsEnabled.ToArray());
             SaveTemplateItemsToRegistry(currentTemplate.Schannel.ServerProtocolsDisabledByDefault, configuration.SchannelRegistry.ServerProtocolsDisabledByDefault);
             SaveTemplateItemsToRegistry(currentTemplate.Schannel.Ciphers, configuration.SchannelRegistry.Ciphers);
@@ -458,7 +458,7 @@ namespace IISCrypto.Common
             ExportItemsFromRegistry(configuration.SchannelRegistry.Hashes, exportBuilder);
             ExportItemsFromRegistry(configuration.SchannelRegistry.KeyExchanges, exportBuilder);
             ExportItemsFromRegistry(configuration.SchannelRegistry.ClientProtocolsEnabled.ToArray(), exportBuilder);
-            ExportItemsFromRegistry(configuration.SchannelRegistry.ClientProtocolsDisabledByDeafault, exportBuilder);
+            ExportItemsFromRegistry(configuration.SchannelRegistry.ClientProtocolsDisabledByDefault, exportBuilder);
             ExportItemsFromRegistry(configuration.SchannelRegistry.ServerProtocolsEnabled.ToArray(), exportBuilder);
             ExportItemsFromRegistry(configuration.SchannelRegistry.ServerProtocolsDisabledByDefault, exportBuilder);
             ExportItemsFromRegistry(configuration.AdvancedRegistry, exportBuilder);

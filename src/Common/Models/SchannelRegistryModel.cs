@@ -6,7 +6,7 @@ namespace IISCrypto.Common.Models
     {
         public List<RegistryItemModel> ClientProtocolsEnabled { get; set; }
 
-        public RegistryItemModel[] ClientProtocolsDisabledByDeafault { get; set; }
+        public RegistryItemModel[] ClientProtocolsDisabledByDefault { get; set; }
 
         public List<RegistryItemModel> ServerProtocolsEnabled { get; set; }
 
