@@ -51,7 +51,7 @@ namespace IISCrypto.Common
 
             // TLS 1.3 is taken out of both protocol lists on Windows Server 2012 and older, so it
             // is never read, written or exported there.
-            if ((int)EnvironmentUtils.GetWindowsServerVersion() <= (int)WindowsServerVersion.Windows8Server2012)
+            if (EnvironmentUtils.GetWindowsServerVersion() <= WindowsServerVersion.Windows8Server2012)
             {
                 RegistryItemModel remove = configuration.SchannelRegistry.ServerProtocolsEnabled.SingleOrDefault(rim => rim.Name == "TLS 1.3");
 
