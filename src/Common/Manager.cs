@@ -361,7 +361,7 @@ namespace IISCrypto.Common
         public void SaveTemplateToFile(string fileName)
         {
             // Saved files are always marked version 3 and as user templates, whatever was loaded.
-            CurrentTemplate.Version = 3;
+            CurrentTemplate.Version = UpgradeTemplate.CurrentVersion;
             currentTemplate.Header.BuiltIn = false;
             currentTemplate.Header.LastUpdated = DateTime.UtcNow;
             // An unnamed template takes the file name without extension, so "C:\t\Mine.ictpl"

@@ -4,7 +4,7 @@ namespace IISCrypto.Common.Upgrade
 {
     public static class UpgradeTemplate
     {
-        private const int CurrentVersion = 3;
+        public const int CurrentVersion = 3;
 
         /// <summary>
         /// Gives back the template text to deserialize; a template of a later version than this
