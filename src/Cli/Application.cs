@@ -17,7 +17,7 @@ namespace IISCrypto.Cli
     {
         private const string RegistryFileExtension = ".reg";
 
-        private Manager manager = new Common.Manager();
+        private Manager manager = new Manager();
 
         public Application()
         {

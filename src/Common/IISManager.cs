@@ -82,7 +82,7 @@ namespace IISCrypto.Common
                         State = site.State
                     };
 
-                    foreach (Microsoft.Web.Administration.Binding binding in site.Bindings)
+                    foreach (Binding binding in site.Bindings)
                     {
                         website.Bindings.Add(new IISBindingModel
                         {
